@@ -842,6 +842,7 @@ namespace CameraControl {
                     uint error = EDSDK.EdsGetPropertyData(model.Camera, EDSDK.PropID_AEMode, 0, out dataTypeAEMode);
 
                     readParamANdSet();
+                    rc = new RemoteCapture(form as MainWindow, _controller);
                 }
                 // Blocks until the window closes. Commands arriving during this time are handled
                 // by CameraControlMainB_messageIN on this same object.
