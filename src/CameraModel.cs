@@ -18,13 +18,13 @@ namespace CameraControl {
         public string downloadfolder;
         public string downloadedfileName;
         public bool closeAfterDownload;
-        public Dictionary<uint, uint> _propieta = new Dictionary<uint, uint>();
+        public Dictionary<uint, uint> _propieta;
         public bool isEvfEnable;
         public int ClickPoint;
 
         public uint AEMode, Aspect, Av, DriveMode, ExposureCompensation, ImageQuality, Iso, MeteringMode,
             MovieHFR, MovieQuality, PictureStyle, Tv, WhiteBalance, EvfAFMode, AFMode;
-        public uint BatteryLebel, AvailableShot, TempStatus, EvfOutputDevice;
+        public uint BatteryLebel, AvailableShot, TempStatus;
 
         public EDSDK.EdsPropertyDesc AEModeDesc, AspectDesc, AvDesc, DriveModeDesc, ExposureCompensationDesc,
             ImageQualityDesc, IsoDesc, MeteringModeDesc, MovieHFRDesc, MovieQualityDesc, PictureStyleDesc,
@@ -81,10 +81,7 @@ namespace CameraControl {
                 case EDSDK.PropID_BatteryLevel: BatteryLebel = value; break;
                 case EDSDK.PropID_AvailableShots: AvailableShot = value; break;
                 case EDSDK.PropID_TempStatus: TempStatus = value; break;
-                case EDSDK.PropID_Evf_OutputDevice:
-                    EvfOutputDevice = value;
-                    isEvfEnable = (value & EDSDK.EvfOutputDevice_PC) != 0;
-                    break;
+                case EDSDK.PropID_Evf_OutputDevice: isEvfEnable = (value & EDSDK.EvfOutputDevice_PC) != 0; break;
             }
             NotifyObservers(new CameraEvent(CameraEvent.Type.PROPERTY_CHANGED, (IntPtr)propertyID));
         }

@@ -172,6 +172,10 @@ namespace CameraControl.Tests {
             return (TResult)control.Invoke(f);
         }
 
+        public static string Status(MainWindow window) {
+            return OnUiThread(window, () => window.statusLabel.Text);
+        }
+
         public string Type(string line, string expected) {
             int mark = Output.Mark;
             Input.Type(line);

@@ -10,10 +10,6 @@ namespace CameraControl.Tests {
 
     public class PictureTests {
 
-        private static string Status(MainWindow window) {
-            return Run.OnUiThread(window, () => window.statusLabel.Text);
-        }
-
         [Fact]
         public void TakePictureSavesTheCamerasJpegAndLogsIt() {
             using (Run run = new Run("t_take")) {
@@ -38,7 +34,7 @@ namespace CameraControl.Tests {
                 run.Input.Type("command=takepicturecontinuos file=c.jpg continuosshottime=2000");
                 Output.WaitFor("picture 2 taken", mark);
                 run.Input.Type("command=takepicture");
-                Wait.Until(() => Status(window) == "Device busy", 5000, "the busy status");
+                Wait.Until(() => Run.Status(window) == "Device busy", 5000, "the busy status");
                 Output.WaitFor("shutter released", mark);
                 Thread.Sleep(500);
                 int pictures = Output.Since(mark).Split(new[] { "file creato" }, StringSplitOptions.None).Length - 1;
@@ -92,7 +88,7 @@ namespace CameraControl.Tests {
                 MainWindow window = run.Window();
                 Directory.CreateDirectory("t_fail/d.jpg");
                 run.Type("command=takepicture file=d.jpg", "picture 1 taken");
-                Wait.Until(() => Status(window) == "Error 0x" + EDSDK.EDS_ERR_FILE_OPEN_ERROR.ToString("X8"), 5000, "the error status");
+                Wait.Until(() => Run.Status(window) == "Error 0x" + EDSDK.EDS_ERR_FILE_OPEN_ERROR.ToString("X8"), 5000, "the error status");
                 Assert.False(File.Exists("t_fail/d.jpg.log"));
 
                 run.Type("command=takepicture file=a.jpg", "file creato");

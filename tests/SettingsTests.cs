@@ -10,10 +10,6 @@ namespace CameraControl.Tests {
 
     public class SettingsTests {
 
-        private static string Status(MainWindow window) {
-            return Run.OnUiThread(window, () => window.statusLabel.Text);
-        }
-
         [Fact]
         public void PropertyFileIsAppliedAtStart() {
             File.WriteAllText("t_camera0.prop", "header\r\n1026=104\r\n1028=1#one shot\r\n256=1113871\r\n1030=-1\r\n1036=1\r\n276=130\r\n");
@@ -27,7 +23,7 @@ namespace CameraControl.Tests {
                     }
                     Assert.DoesNotContain("AEMode =", said);
                     Wait.Until(() => Program.controller.GetModel().Iso == 104, 5000, "the new ISO in the model");
-                    Assert.Equal("Error 0x" + EDSDK.EDS_ERR_INVALID_PARAMETER.ToString("X8"), Status(window));
+                    Assert.Equal("Error 0x" + EDSDK.EDS_ERR_INVALID_PARAMETER.ToString("X8"), Run.Status(window));
                 }
                 using (Run run = new Run("t_propfile", allowAeMode: true)) {
                     run.Window();
@@ -50,7 +46,7 @@ namespace CameraControl.Tests {
                 Program.controller.ActionPerformed(new ActionEvent(ActionEvent.Command.SET_ISO_SPEED, (IntPtr)104));
                 Wait.Until(() => Program.controller.GetModel().Iso == 104, 5000, "the new ISO in the model");
                 Program.controller.ActionPerformed(new ActionEvent(ActionEvent.Command.SET_ISO_SPEED, (IntPtr)73));
-                Wait.Until(() => Status(window) == "Error 0x" + EDSDK.EDS_ERR_INVALID_PARAMETER.ToString("X8"), 5000, "the error status");
+                Wait.Until(() => Run.Status(window) == "Error 0x" + EDSDK.EDS_ERR_INVALID_PARAMETER.ToString("X8"), 5000, "the error status");
                 Assert.Equal(104u, Program.controller.GetModel().Iso);
             }
         }
