@@ -128,11 +128,11 @@ namespace CameraControl {
 
         /// <summary>
         /// Ends a continuous burst started by takepicturecontinuos by releasing the shutter once
-        /// the burst time has passed. The timer fires only once, so it is disposed here.
+        /// the burst time has passed. The timer fires only once, so it disposes itself (its state).
         /// </summary>
         private void TimerStopContinuos_Tick(Object state) {
             _controller.ActionPerformed(new ActionEvent(ActionEvent.Command.PRESS_OFF, IntPtr.Zero));
-            tistopcontinuos.Dispose();
+            ((System.Threading.Timer)state).Dispose();
         }
 
         public void ReleaseSelectCamera() {
@@ -361,9 +361,12 @@ namespace CameraControl {
                     if (!emulation) { 
                     // The download target is set before the shutter is pressed so the download
                     // handler saves under the new name. The stop timer then releases the shutter
-                    // after _continuosshottime ms.
+                    // after _continuosshottime ms; the stop timer of an earlier burst is dropped.
                     model.downloadfolder = _folder;
                     model.downloadedfileName = _filed;
+                    if (tistopcontinuos != null) {
+                        tistopcontinuos.Dispose();
+                    }
                     tistopcontinuos = new System.Threading.Timer(TimerStopContinuos_Tick);
                     tistopcontinuos.Change(_continuosshottime, 0);
                     _controller.ActionPerformed(new ActionEvent(ActionEvent.Command.PRESS_COMPLETELY, IntPtr.Zero));
@@ -561,21 +564,25 @@ namespace CameraControl {
             int fontsize = 350;
             string message = id + "Emulation";
             if (vertical) {
-                gr.FillRectangle(new SolidBrush(Color.FromArgb(alpha, Color.Red)), new RectangleF(0, 0, bmp1.Width / 3, bmp1.Height));
-                gr.FillRectangle(new SolidBrush(Color.FromArgb(alpha, Color.LightGreen)), new RectangleF(bmp1.Width / 3, 0, bmp1.Width / 3, bmp1.Height));
-                gr.FillRectangle(new SolidBrush(Color.FromArgb(alpha, Color.LightBlue)), new RectangleF(bmp1.Width / 3 * 2, 0, bmp1.Width / 3, bmp1.Height));
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, Color.Red))) { gr.FillRectangle(brush, new RectangleF(0, 0, bmp1.Width / 3, bmp1.Height)); }
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, Color.LightGreen))) { gr.FillRectangle(brush, new RectangleF(bmp1.Width / 3, 0, bmp1.Width / 3, bmp1.Height)); }
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, Color.LightBlue))) { gr.FillRectangle(brush, new RectangleF(bmp1.Width / 3 * 2, 0, bmp1.Width / 3, bmp1.Height)); }
             }
             else {
-                gr.FillRectangle(new SolidBrush(Color.FromArgb(alpha, Color.Yellow)), new RectangleF(0, 0, bmp1.Width, bmp1.Height / 3));
-                gr.FillRectangle(new SolidBrush(Color.FromArgb(alpha, Color.DarkGreen)), new RectangleF(0, bmp1.Height / 3, bmp1.Width, bmp1.Height / 3 * 2));
-                gr.FillRectangle(new SolidBrush(Color.FromArgb(alpha, Color.BlueViolet)), new RectangleF(0, bmp1.Height / 3 * 2, bmp1.Width, bmp1.Height));
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, Color.Yellow))) { gr.FillRectangle(brush, new RectangleF(0, 0, bmp1.Width, bmp1.Height / 3)); }
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, Color.DarkGreen))) { gr.FillRectangle(brush, new RectangleF(0, bmp1.Height / 3, bmp1.Width, bmp1.Height / 3 * 2)); }
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, Color.BlueViolet))) { gr.FillRectangle(brush, new RectangleF(0, bmp1.Height / 3 * 2, bmp1.Width, bmp1.Height)); }
             }
 
 
             // The text position is a rough centring at 350 px per character. "0Emulation" has 10
             // characters, so x = W/2 - 1750, and the text starts off-image when W is under 3500.
-            gr.DrawString(message, new Font("Arial", fontsize, FontStyle.Bold, GraphicsUnit.Pixel), new SolidBrush(Color.Black),
-                new PointF(bmp1.Width / 2 - fontsize * message.Length / 2, bmp1.Height / 2 - fontsize / 2));
+            using (Font font = new Font("Arial", fontsize, FontStyle.Bold, GraphicsUnit.Pixel))
+            using (SolidBrush black = new SolidBrush(Color.Black)) {
+                gr.DrawString(message, font, black,
+                    new PointF(bmp1.Width / 2 - fontsize * message.Length / 2, bmp1.Height / 2 - fontsize / 2));
+            }
+            gr.Dispose();
 
             return bmp1;
 
@@ -848,8 +855,11 @@ namespace CameraControl {
                 // by CameraControlMainB_messageIN on this same object.
                 Application.Run(form as MainWindow);
 
-                // In emulation no controller or handle exists, so nothing is freed.
+                // In emulation no controller, handle or anti turn-off timer exists, so nothing is freed.
                 if (_controller != null) {
+                    if (_timetickerAntiTurnOff != null) {
+                        _timetickerAntiTurnOff.Dispose();
+                    }
                     handle.Free();
                 }
             }

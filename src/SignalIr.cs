@@ -575,7 +575,7 @@ namespace CameraControl
             { 6555152u, "RAW + Middle2 Jpeg" },
             { 6555154u, "RAW + Middle2 Normal Jpeg" },
             { 6553872u, "RAW + Middle Jpeg" },
-            { 6553875u, "RAW + Middle Normal Jpeg" },
+            { 6553875u, "RAW + Middle Fine Jpeg" },
             { 6553874u, "RAW + Middle Normal Jpeg" },
             { 6557200u, "RAW + Small1 Jpeg" },
             { 6557203u, "RAW + Small1 Fine Jpeg" },
@@ -604,7 +604,7 @@ namespace CameraControl
             { 23332114u, "Middle RAW + Middle1 Normal Jpeg" },
             { 23332371u, "Middle RAW + Middle2 Fine Jpeg" },
             { 23332368u, "Middle RAW + Middle2 Jpeg" },
-            { 23332370u, "Middle RAW + Middle1 Normal Jpeg" },
+            { 23332370u, "Middle RAW + Middle2 Normal Jpeg" },
             { 23331091u, "Middle RAW + Middle Fine Jpeg" },
             { 23331090u, "Middle RAW + Middle Normal Jpeg" },
             { 23334419u, "Middle RAW + Small1 Fine Jpeg" },
@@ -642,7 +642,7 @@ namespace CameraControl
             { 40108050u, "Small RAW + Large Normal Jpeg" },
             { 40109331u, "Small RAW + Middle1 Fine Jpeg" },
             { 40109328u, "Small RAW + Middle1 Jpeg" },
-            { 40109330u, "Small RAW + Middle1 Fine Jpeg" },
+            { 40109330u, "Small RAW + Middle1 Normal Jpeg" },
             { 40109587u, "Small RAW + Middle2 Fine Jpeg" },
             { 40109584u, "Small RAW + Middle2 Jpeg" },
             { 40109586u, "Small RAW + Middle2 Normal Jpeg" },
@@ -1090,12 +1090,21 @@ namespace CameraControl
             return string.Empty;
         }
 
+        /// <summary>
+        /// Returns the label of a value the camera reports, or an empty string when map has no
+        /// entry for it.
+        /// </summary>
+        public string GetLabel(Dictionary<uint, string> map, uint value)
+        {
+            string label;
+            return map.TryGetValue(value, out label) ? label : string.Empty;
+        }
+
     /// <summary>
     /// Returns the readable label for the current value of one property. When a position was stored
     /// in Program.Map by a set request, the label comes from the camera's allowed-value list at
-    /// that position. Otherwise it comes from the model's live value. The live-value branch uses
-    /// the map indexer, which throws KeyNotFoundException if the camera reports a value the table
-    /// does not hold. It returns null only for an enum value not listed here.
+    /// that position. Otherwise it comes from the model's live value, and a value the table does
+    /// not hold gives an empty string. It returns null only for an enum value not listed here.
     /// </summary>
     public string GetCurrent(Properties  properties)
         {
@@ -1114,7 +1123,7 @@ namespace CameraControl
 
                 }
                 else
-                    return AeModeMap[Program.controller.GetModel().AEMode];
+                    return GetLabel(AeModeMap, Program.controller.GetModel().AEMode);
             }
             else if (properties == Properties.Aspect)
             {
@@ -1125,7 +1134,7 @@ namespace CameraControl
                     return GetMap(key, AspectDesc, ref map);
                 }
                 else
-                    return AspectMap[Program.controller.GetModel().Aspect];
+                    return GetLabel(AspectMap, Program.controller.GetModel().Aspect);
 
             }
             else if (properties == Properties.Av)
@@ -1137,7 +1146,7 @@ namespace CameraControl
                     return GetMap(key, AvDesc, ref map);
                 }
                 else
-                    return AvMap[Program.controller.GetModel().Av];
+                    return GetLabel(AvMap, Program.controller.GetModel().Av);
 
             }
             else if (properties == Properties.DriveMode)
@@ -1149,7 +1158,7 @@ namespace CameraControl
                     return GetMap(key, DriveModeDesc, ref map);
                 }
                 else
-                    return DriveModeMap[Program.controller.GetModel().DriveMode];
+                    return GetLabel(DriveModeMap, Program.controller.GetModel().DriveMode);
 
             }
             else if (properties == Properties.ExposureCompensation)
@@ -1161,7 +1170,7 @@ namespace CameraControl
                     return GetMap(key, ExposureCompensationDesc, ref map);
                 }
                 else
-                    return ExposureCompMap[Program.controller.GetModel().ExposureCompensation];
+                    return GetLabel(ExposureCompMap, Program.controller.GetModel().ExposureCompensation);
 
             }
             else if (properties == Properties.ImageQuality)
@@ -1173,7 +1182,7 @@ namespace CameraControl
                     return GetMap(key, ImageQualityDesc, ref map);
                 }
                 else
-                    return ImageQualityMap[Program.controller.GetModel().ImageQuality];
+                    return GetLabel(ImageQualityMap, Program.controller.GetModel().ImageQuality);
 
             }
             else if (properties == Properties.Iso)
@@ -1185,7 +1194,7 @@ namespace CameraControl
                     return GetMap(key, IsoDesc, ref map);
                 }
                 else
-                    return IsoMap[Program.controller.GetModel().Iso];
+                    return GetLabel(IsoMap, Program.controller.GetModel().Iso);
 
             }
             else if (properties == Properties.MeteringMode)
@@ -1197,7 +1206,7 @@ namespace CameraControl
                     return GetMap(key, MeteringModeDesc, ref map);
                 }
                 else
-                    return MeteringModeMap[Program.controller.GetModel().MeteringMode];
+                    return GetLabel(MeteringModeMap, Program.controller.GetModel().MeteringMode);
 
             }
             else if (properties == Properties.MovieHfr)
@@ -1209,7 +1218,7 @@ namespace CameraControl
                     return GetMap(key, MovieHfrDesc, ref map);
                 }
                 else
-                    return MovieHfrMap[Program.controller.GetModel().MovieHFR];
+                    return GetLabel(MovieHfrMap, Program.controller.GetModel().MovieHFR);
             }
             else if (properties == Properties.MovieQuality)
             {
@@ -1220,7 +1229,7 @@ namespace CameraControl
                     return GetMap(key, MovieQualityDesc, ref map);
                 }
                 else
-                    return MovieQualityMap[Program.controller.GetModel().MovieQuality];
+                    return GetLabel(MovieQualityMap, Program.controller.GetModel().MovieQuality);
 
             }
             else if (properties == Properties.PictureStyle)
@@ -1232,7 +1241,7 @@ namespace CameraControl
                     return GetMap(key, PictureStyleDesc, ref map);
                 }
                 else
-                    return PictureStyleMap[Program.controller.GetModel().PictureStyle];
+                    return GetLabel(PictureStyleMap, Program.controller.GetModel().PictureStyle);
 
             }
             else if (properties == Properties.Tv)
@@ -1245,7 +1254,7 @@ namespace CameraControl
 
                 }
                 else
-                    return TvMap[Program.controller.GetModel().Tv];
+                    return GetLabel(TvMap, Program.controller.GetModel().Tv);
 
             }
             else if (properties == Properties.WhiteBalance)
@@ -1257,7 +1266,7 @@ namespace CameraControl
                     return GetMap(key, WhiteBalanceDesc, ref map);
                 }
                 else
-                    return WhiteBalanceMap[Program.controller.GetModel().WhiteBalance];
+                    return GetLabel(WhiteBalanceMap, Program.controller.GetModel().WhiteBalance);
 
             }
             else if (properties == Properties.EvfAfMode)
@@ -1269,7 +1278,7 @@ namespace CameraControl
                     return GetMap(key, EvfAfDesc, ref map);
                 }
                 else
-                    return EvfAfMap[Program.controller.GetModel().EvfAFMode];
+                    return GetLabel(EvfAfMap, Program.controller.GetModel().EvfAFMode);
 
             }
             return null;

@@ -32,6 +32,8 @@ namespace CameraControl.Tests {
                 Hub.Send("property 0 11", "HandleCommandAction 0 11 60\n");
                 Hub.Send("property 0 7", "HandleCommandAction 0 7 Evaluative metering\n");
                 Hub.Send("property 1 11", "HandleCommandAction 1 11 \n");
+                Program.controller.GetModel().Av = 1;
+                Hub.Send("property 0 2", "HandleCommandAction 0 2 \n");
             }
         }
 
