@@ -14,7 +14,7 @@ namespace CameraControl {
         /// <summary>
         /// The position in its allowed list that the hub last set for each setting.
         /// </summary>
-        public static Dictionary<SignalIr.Properties, int> Map = new Dictionary<SignalIr.Properties, int>();
+        public static Dictionary<SignalR.Properties, int> Map = new Dictionary<SignalR.Properties, int>();
 
         /// <summary>
         /// Where the next picture is saved.

@@ -18,7 +18,7 @@ namespace CameraControl {
             Instance = this;
             _window = window;
             Program.controller = controller;
-            var connecting = new SignalIr().InitSignalIr(window);
+            var connecting = new SignalR().InitSignalR(window);
         }
 
         /// <summary>

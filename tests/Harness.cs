@@ -163,8 +163,8 @@ namespace CameraControl.Tests {
         /// </summary>
         public MainWindow Window() {
             MainWindow window = FindForm<MainWindow>();
-            Wait.Until(() => Program.controller != null && SignalIr._connection != null
-                && SignalIr._connection.State == Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connected, 15000, "the hub connection");
+            Wait.Until(() => Program.controller != null && SignalR._connection != null
+                && SignalR._connection.State == Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connected, 15000, "the hub connection");
             return window;
         }
 
@@ -192,8 +192,8 @@ namespace CameraControl.Tests {
                 _thread.Join(15000);
             }
             Input.End();
-            if (SignalIr._connection != null) {
-                SignalIr._connection.StopAsync().Wait(5000);
+            if (SignalR._connection != null) {
+                SignalR._connection.StopAsync().Wait(5000);
             }
         }
     }

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace CameraControl
 {
-    public class SignalIr
+    public class SignalR
     {
         public enum Commands
         {
@@ -79,7 +79,7 @@ namespace CameraControl
         public const string Property = "ReceiveCommandProperty";
         public const string SetValue = "ReceiveCommandSetValue";
 
-        public static SignalIr Instance { get; set; }
+        public static SignalR Instance { get; set; }
 
         public EDSDK.EdsPropertyDesc AeModeDesc
         {
@@ -1299,7 +1299,7 @@ namespace CameraControl
         /// message arriving right after the connect is missed. Assigning Instance first lets other
         /// code reach this object while the connection is still being set up.
         /// </summary>
-        public async Task InitSignalIr( Form form)
+        public async Task InitSignalR( Form form)
         {
             Instance = this;
             _connection = new HubConnectionBuilder()
@@ -1761,7 +1761,7 @@ namespace CameraControl
             catch (Exception )
             {              
                 // A failed connect is handled the same way as a disconnect. The exception is
-                // swallowed, so the caller of InitSignalIr sees the task complete normally.
+                // swallowed, so the caller of InitSignalR sees the task complete normally.
                 RemoteCapture.Close();
             }
            
