@@ -70,7 +70,7 @@ namespace CameraControl {
 
         //-------------------
         //ENABLE-DISABLE DELLA FOTOCAMERA
-        private bool _enabledisabe;
+        private bool _enabledisable;
         //-----
 
         private int _continuosshottime = 3000;
@@ -80,11 +80,11 @@ namespace CameraControl {
         private int idSelectCamera = -1;
 
         private string _folder = @"canonf\"; 
-        private string _filed = @"imgxxx.jpg";
+        private string _file = @"imgxxx.jpg";
 
         private IntPtr cameraList = IntPtr.Zero;
         private IntPtr selectedCamera = IntPtr.Zero;
-        private EDSDK.EdsDeviceInfo SelecteddeviceInfo;
+        private EDSDK.EdsDeviceInfo SelectedDeviceInfo;
         /// <summary>
         /// Shared SDK status. Each SDK step runs only while this is still OK, so the first failure
         /// skips every later step and stays visible to callers.
@@ -141,7 +141,7 @@ namespace CameraControl {
             }
         }
 
-        public uint setSelectCAmera(int index) {
+        public uint setSelectCamera(int index) {
             ReleaseSelectCamera();
             // Cleared after the release so that, when the lookup below is skipped, the field holds
             // zero rather than a released handle.
@@ -161,7 +161,7 @@ namespace CameraControl {
             }
             return err;
         }
-        public IntPtr getCAmera(int index) {
+        public IntPtr getCamera(int index) {
             IntPtr camera = IntPtr.Zero;
 
             // Returns zero without querying when an earlier step has already failed.
@@ -172,7 +172,7 @@ namespace CameraControl {
         }
 
         private EDSDK.EdsDeviceInfo getDeviceInfo(int index) {
-            IntPtr camera = getCAmera(index);
+            IntPtr camera = getCamera(index);
             EDSDK.EdsDeviceInfo deviceinfo = new EDSDK.EdsDeviceInfo();
 
             if (err == EDSDK.EDS_ERR_OK) {
@@ -189,7 +189,7 @@ namespace CameraControl {
         private uint getDeviceInfoSelectCamera() {
 
             if (err == EDSDK.EDS_ERR_OK) {
-                err = EDSDK.EdsGetDeviceInfo(selectedCamera, out SelecteddeviceInfo);
+                err = EDSDK.EdsGetDeviceInfo(selectedCamera, out SelectedDeviceInfo);
                 if (err == EDSDK.EDS_ERR_OK && selectedCamera == (IntPtr)0) {
                     err = EDSDK.EDS_ERR_DEVICE_NOT_FOUND;
                 }
@@ -231,7 +231,7 @@ namespace CameraControl {
                 if (pos != -1) {
                     posin = tagliata.Substring(pos + 1).IndexOf(divisore);
 
-                    string stringaprimadekdivisore = tagliata.Substring(0, pos);
+                    string stringaprimadeldivisore = tagliata.Substring(0, pos);
                     tagliata = tagliata.Substring(pos + 1);
                     string stringdopoildivisore = "";
                     if (posin != -1) {
@@ -245,7 +245,7 @@ namespace CameraControl {
                         stringdopoildivisore = tagliata;
                     }
 
-                    lista.Add(stringaprimadekdivisore + divisore + stringdopoildivisore);
+                    lista.Add(stringaprimadeldivisore + divisore + stringdopoildivisore);
 
                 }
 
@@ -263,8 +263,8 @@ namespace CameraControl {
             captureError = false;
             timeouterror = false;
 
-            int idcamera_string = 0;
-            bool show_string = false;
+            int idcamera = 0;
+            bool show = false;
 
             // Splitting on spaces means no value here can contain a space. Tokens without "=" are
             // ignored.
@@ -285,7 +285,7 @@ namespace CameraControl {
 
                             // bool.Parse and int.Parse throw on malformed values; nothing here
                             // catches that.
-                            _enabledisabe = bool.Parse(argsIn.Substring(argsIn.LastIndexOf("=") + 1));
+                            _enabledisable = bool.Parse(argsIn.Substring(argsIn.LastIndexOf("=") + 1));
 
                             break;
 
@@ -296,7 +296,7 @@ namespace CameraControl {
 
                         case "idcamera":
 
-                            idcamera_string = int.Parse(argsIn.Substring(argsIn.LastIndexOf("=") + 1));
+                            idcamera = int.Parse(argsIn.Substring(argsIn.LastIndexOf("=") + 1));
 
                             break;
 
@@ -305,12 +305,12 @@ namespace CameraControl {
 
                             break;
                         case "file":
-                            _filed = argsIn.Substring(argsIn.LastIndexOf("=") + 1);
+                            _file = argsIn.Substring(argsIn.LastIndexOf("=") + 1);
 
                             break;
 
                         case "show":
-                            show_string = bool.Parse(argsIn.Substring(argsIn.LastIndexOf("=") + 1));
+                            show = bool.Parse(argsIn.Substring(argsIn.LastIndexOf("=") + 1));
 
                             break;
 
@@ -363,7 +363,7 @@ namespace CameraControl {
                     // handler saves under the new name. The stop timer then releases the shutter
                     // after _continuosshottime ms; the stop timer of an earlier burst is dropped.
                     model.downloadfolder = _folder;
-                    model.downloadedfileName = _filed;
+                    model.downloadedfileName = _file;
                     if (tistopcontinuos != null) {
                         tistopcontinuos.Dispose();
                     }
@@ -396,11 +396,11 @@ namespace CameraControl {
                 case "takepicture":
                     if (emulation) {
                         Bitmap bmpemulata = imageEmulata(_widthImg, _heightImg, 255, true, idSelectCamera.ToString());
-                        commonbmptrasf.bmpgeotrasf.saveimageprocess(bmpemulata, _folder + _filed);
+                        commonbmptrasf.bmpgeotrasf.saveimageprocess(bmpemulata, _folder + _file);
                         bmpemulata.Dispose();
                         captureError = false;
                         timeouterror = false;
-                        writeLog(_filed);
+                        writeLog(_file);
                     }
                     else {
 
@@ -411,7 +411,7 @@ namespace CameraControl {
                             _controller.gotoPresetFocus();
                         }
                         model.downloadfolder = _folder;
-                        model.downloadedfileName = _filed;
+                        model.downloadedfileName = _file;
                         _controller.ActionPerformed(new ActionEvent(ActionEvent.Command.TAKE_PICTURE, IntPtr.Zero));
 
                     }
@@ -426,13 +426,13 @@ namespace CameraControl {
             //SET----------------------
 
             sdkLoad();
-            getCAmerasList();
+            getCamerasList();
 
             // With fewer cameras than configured, a dialog is shown. Cancel continues in
             // emulation; any other result stops here.
             if (_connectedDevice.Count < _numeroFotocamere) {
                 //controlli quali fotocamere sono attaccate
-                nocnnectedform f = new nocnnectedform();
+                noconnectedform f = new noconnectedform();
                 f.Text = "fotocamere";
                 f.label1.Text = "Numero fotocamere= " + _numeroFotocamere.ToString() + ". Fotocamere collegate inferiori = " + _connectedDevice.Count.ToString();
                 dostart = false;
@@ -449,22 +449,22 @@ namespace CameraControl {
                 // the original id.
                 if (_reversecamerasequence) {
                     if (idSelectCamera != 0) {
-                        setSelectCAmera(0);
+                        setSelectCamera(0);
                     }
                     else {
-                        setSelectCAmera(1);
+                        setSelectCamera(1);
                     }
 
                 }
                 else {
-                    setSelectCAmera(idSelectCamera);
+                    setSelectCamera(idSelectCamera);
 
                 }
 
                 // Only the first run builds the controller and window. Later run messages reselect
                 // a camera but reuse the existing window.
                 if (form == null) {
-                    _showD = show_string;
+                    _showD = show;
                     showDialogSetup(_showD, emulation);
                 }
                 else {
@@ -475,7 +475,7 @@ namespace CameraControl {
         }
         private void writeLog(string filename) {
 
-            StreamWriter logsw = new StreamWriter(_folder + _filed + ".log", true);
+            StreamWriter logsw = new StreamWriter(_folder + _file + ".log", true);
 
             // captureError takes precedence over timeout. Only a success writes the file name and
             // a line break.
@@ -516,7 +516,7 @@ namespace CameraControl {
             }
         }
 
-        private void getCAmerasList() {
+        private void getCamerasList() {
 
             // The list is built once. Once it has entries, cameras plugged in or removed later are
             // not seen.
@@ -550,7 +550,7 @@ namespace CameraControl {
             }
         }
         #endregion
-        #region fuzioni utili
+        #region funzioni utili
         /// <summary>
         /// Draws an emulated test image. With vertical true it paints three vertical bands;
         /// otherwise it paints three horizontal bands, each later band painting over the one
@@ -617,7 +617,7 @@ namespace CameraControl {
         /// The half-press keeps the camera from powering off. Re-arming after the action spaces
         /// ticks by the delay measured from the end of this call.
         /// </summary>
-        public void calbackTImerAntiTurnOff(object state) {
+        public void callbackTimerAntiTurnOff(object state) {
             _controller.ActionPerformed(new ActionEvent(ActionEvent.Command.PRESS_HALFWAY, IntPtr.Zero));
             _timetickerAntiTurnOff.Change(_antiturnoffdelay, 0);
         }
@@ -632,13 +632,13 @@ namespace CameraControl {
         /// duplicate id makes Dictionary.Add throw, and a malformed line makes uint.Parse throw. A
         /// missing file only sets AF mode 3. The method always returns true.
         /// </summary>
-        public bool readParamANdSet() {
+        public bool readParamAndSet() {
             CameraModel model = _controller.GetModel();
             if (File.Exists(_controller.RcaCanonpropFile)) {
                 StreamReader sr = new StreamReader(_controller.RcaCanonpropFile);
                 string[] righe = sr.ReadToEnd().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 sr.Close();
-                model._propieta = new Dictionary<uint, uint>();
+                model._proprieta = new Dictionary<uint, uint>();
                 for (int i = 1; i < righe.Length; i++) {
                     string line = righe[i];
                     uint proprieta = uint.Parse(line.Substring(0, line.LastIndexOf("=")));
@@ -652,15 +652,15 @@ namespace CameraControl {
                         temp = "0";
                     }
                     uint valoreprop = uint.Parse(temp);
-                    model._propieta.Add(proprieta, valoreprop);
+                    model._proprieta.Add(proprieta, valoreprop);
                 }
 
-                foreach (uint id in model._propieta.Keys) {
+                foreach (uint id in model._proprieta.Keys) {
                     uint valoreanchefittizio = 0;
                     uint error = 0;
                     error = EDSDK.EdsGetPropertyData(model.Camera, id, 0, out valoreanchefittizio);
 
-                    uint valore = model._propieta[id];
+                    uint valore = model._proprieta[id];
                     if (valore != ulong.MaxValue) {
                         switch (id) {
                             case EDSDK.PropID_DriveMode:
@@ -763,7 +763,7 @@ namespace CameraControl {
                 // Set callback
                 if (err == EDSDK.EDS_ERR_OK) {
                     _controller = new CameraController(ref model, idSelectCamera);
-                    _controller.loadPAram();
+                    _controller.loadParam();
                     _controller.DownloadedPerformed += new CameraController.DownloadedPerformedEventHandler(_controller_DownloadedPerformed);
 
 
@@ -785,7 +785,7 @@ namespace CameraControl {
                     //timer antiTurnOFF 
 
                     if (_antiturnoff) {
-                        _timetickerAntiTurnOff = new System.Threading.Timer(calbackTImerAntiTurnOff);
+                        _timetickerAntiTurnOff = new System.Threading.Timer(callbackTimerAntiTurnOff);
                         _timetickerAntiTurnOff.Change(_antiturnoffdelay, 0);
                     }
 
@@ -829,7 +829,7 @@ namespace CameraControl {
                 }
 
 
-                (form as MainWindow).messageIN += new MainWindow.messageINEventHandler(CameraControlMainB_messageIN);
+                (form as MainWindow).messageIN += new MainWindow.messageINEventHandler(CameraControlMain_messageIN);
                 (form as MainWindow).notifyIcon1.Text = "Camera " + idSelectCamera.ToString();
 
                 if (!emu){   
@@ -841,18 +841,18 @@ namespace CameraControl {
                     string path = utility.GetShortPath2(temp);     //corretto per path lunghi
 
                     model.downloadfolder = path;
-                    model.downloadedfileName = _filed;
+                    model.downloadedfileName = _file;
                     model.Add(ref form);
 
 
                     uint dataTypeAEMode;
                     uint error = EDSDK.EdsGetPropertyData(model.Camera, EDSDK.PropID_AEMode, 0, out dataTypeAEMode);
 
-                    readParamANdSet();
+                    readParamAndSet();
                     rc = new RemoteCapture(form as MainWindow, _controller);
                 }
                 // Blocks until the window closes. Commands arriving during this time are handled
-                // by CameraControlMainB_messageIN on this same object.
+                // by CameraControlMain_messageIN on this same object.
                 Application.Run(form as MainWindow);
 
                 // In emulation no controller, handle or anti turn-off timer exists, so nothing is freed.
@@ -902,7 +902,7 @@ namespace CameraControl {
                 t.Dispose();
             }
         }
-        private void CameraControlMainB_messageIN(object sender, messageINEventArgs a)
+        private void CameraControlMain_messageIN(object sender, messageINEventArgs a)
         {
             // "exit" is ignored here; any other text is parsed as a full command line, and fields
             // keep their earlier values.

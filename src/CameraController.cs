@@ -49,7 +49,7 @@ namespace CameraControl {
         public bool _gotoPresetOnShot;
 
         /// <summary>
-        /// The property file that readParamANdSet applies to this camera.
+        /// The property file that readParamAndSet applies to this camera.
         /// </summary>
         public string RcaCanonpropFile { get; private set; }
 
@@ -66,7 +66,7 @@ namespace CameraControl {
         /// Loads this camera's settings: its property file, whether a shot goes to the focus preset
         /// first, and the preset's lens steps.
         /// </summary>
-        public void loadPAram() {
+        public void loadParam() {
             Settings settings = Settings.Default;
             RcaCanonpropFile = string.Format(settings.PropertyFile, _id);
             _gotoPresetOnShot = settings.GotoPresetOnShot;

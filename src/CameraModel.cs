@@ -18,13 +18,13 @@ namespace CameraControl {
         public string downloadfolder;
         public string downloadedfileName;
         public bool closeAfterDownload;
-        public Dictionary<uint, uint> _propieta;
+        public Dictionary<uint, uint> _proprieta;
         public bool isEvfEnable;
         public int ClickPoint;
 
         public uint AEMode, Aspect, Av, DriveMode, ExposureCompensation, ImageQuality, Iso, MeteringMode,
             MovieHFR, MovieQuality, PictureStyle, Tv, WhiteBalance, EvfAFMode, AFMode;
-        public uint BatteryLebel, AvailableShot, TempStatus;
+        public uint BatteryLevel, AvailableShot, TempStatus;
 
         public EDSDK.EdsPropertyDesc AEModeDesc, AspectDesc, AvDesc, DriveModeDesc, ExposureCompensationDesc,
             ImageQualityDesc, IsoDesc, MeteringModeDesc, MovieHFRDesc, MovieQualityDesc, PictureStyleDesc,
@@ -78,7 +78,7 @@ namespace CameraControl {
                 case EDSDK.PropID_WhiteBalance: WhiteBalance = value; break;
                 case EDSDK.PropID_Evf_AFMode: EvfAFMode = value; break;
                 case EDSDK.PropID_AFMode: AFMode = value; break;
-                case EDSDK.PropID_BatteryLevel: BatteryLebel = value; break;
+                case EDSDK.PropID_BatteryLevel: BatteryLevel = value; break;
                 case EDSDK.PropID_AvailableShots: AvailableShot = value; break;
                 case EDSDK.PropID_TempStatus: TempStatus = value; break;
                 case EDSDK.PropID_Evf_OutputDevice: isEvfEnable = (value & EDSDK.EvfOutputDevice_PC) != 0; break;

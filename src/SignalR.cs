@@ -1347,7 +1347,7 @@ namespace CameraControl
                     case Commands.BatteryLevel:
                         // Status replies reuse the command's own number as the first argument, so
                         // the hub can match the value to its request.
-                        await SendCommand((int)Commands.BatteryLevel, Program.controller.GetModel().BatteryLebel.ToString());
+                        await SendCommand((int)Commands.BatteryLevel, Program.controller.GetModel().BatteryLevel.ToString());
                         break;
 
                     case Commands.PathImage:

@@ -55,7 +55,7 @@ namespace CameraControl.Tests {
             Environment.SetEnvironmentVariable("EDSDK_STANDIN_CAMERAS", "0");
             try {
                 using (Run run = new Run("t_emu", "file=e.jpg", expected: "camere individuate = 0")) {
-                    nocnnectedform dialog = Run.FindForm<nocnnectedform>();
+                    noconnectedform dialog = Run.FindForm<noconnectedform>();
                     dialog.Invoke(new Action(() => dialog.DialogResult = DialogResult.Cancel));
                     Run.FindForm<MainWindow>();
                     run.Type("command=takepicture file=e.jpg", "file creato");

@@ -34,7 +34,7 @@ namespace CameraControl.Tests {
             Environment.SetEnvironmentVariable("EDSDK_STANDIN_CAMERAS", "0");
             try {
                 using (Run run = new Run("t_dialog", expected: "camere individuate = 0")) {
-                    nocnnectedform dialog = Run.FindForm<nocnnectedform>();
+                    noconnectedform dialog = Run.FindForm<noconnectedform>();
                     Assert.Equal("fotocamere", Run.OnUiThread(dialog, () => dialog.Text));
                     Assert.Equal("Numero fotocamere= 1. Fotocamere collegate inferiori = 0", Run.OnUiThread(dialog, () => dialog.label1.Text));
                     dialog.Invoke(new Action(() => dialog.DialogResult = DialogResult.OK));
@@ -42,7 +42,7 @@ namespace CameraControl.Tests {
                     Assert.Empty(Application.OpenForms);
                 }
                 using (Run run = new Run("t_dialog", expected: "camere individuate = 0")) {
-                    nocnnectedform dialog = Run.FindForm<nocnnectedform>();
+                    noconnectedform dialog = Run.FindForm<noconnectedform>();
                     dialog.Invoke(new Action(() => dialog.DialogResult = DialogResult.Cancel));
                     MainWindow window = Run.FindForm<MainWindow>();
                     Assert.Equal("Camera 0 (emulation)", Run.OnUiThread(window, () => window.Text));

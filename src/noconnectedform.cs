@@ -7,11 +7,11 @@ namespace CameraControl {
     /// Tells that fewer cameras are connected than configured. OK stops, Cancel goes on in
     /// emulation.
     /// </summary>
-    public class nocnnectedform : Form {
+    public class noconnectedform : Form {
 
         public Label label1;
 
-        public nocnnectedform() {
+        public noconnectedform() {
             ClientSize = new Size(420, 100);
             label1 = new Label();
             label1.SetBounds(10, 10, 400, 40);
