@@ -187,28 +187,28 @@ namespace CameraControl
         {
             get
             {
-                return 1024u;
+                return EDSDK.PropID_AEMode;
             }
         }
         public uint AspectPropId
         {
             get
             {
-                return 16778289u;
+                return EDSDK.PropID_Aspect;
             }
         }
         public uint AvPropId
         {
             get
             {
-                return 1029u;
+                return EDSDK.PropID_Av;
             }
         }
         public uint DriveModePropId
         {
             get
             {
-                return 1025u;
+                return EDSDK.PropID_DriveMode;
             }
         }
 
@@ -216,7 +216,7 @@ namespace CameraControl
         {
             get
             {
-                return 1031u;
+                return EDSDK.PropID_ExposureCompensation;
             }
         }
 
@@ -224,7 +224,7 @@ namespace CameraControl
         {
             get
             {
-                return 256u;
+                return EDSDK.PropID_ImageQuality;
             }
         }
 
@@ -232,7 +232,7 @@ namespace CameraControl
         {
             get
             {
-                return 1026u;
+                return EDSDK.PropID_ISOSpeed;
             }
         }
 
@@ -240,7 +240,7 @@ namespace CameraControl
         {
             get
             {
-                return 1027u;
+                return EDSDK.PropID_MeteringMode;
             }
         }
 
@@ -248,7 +248,7 @@ namespace CameraControl
         {
             get
             {
-                return 16778333u;
+                return EDSDK.PropID_MovieHFR;
             }
         }
 
@@ -256,7 +256,7 @@ namespace CameraControl
         {
             get
             {
-                return 16778275u;
+                return EDSDK.PropID_MovieParam;
             }
         }
 
@@ -264,7 +264,7 @@ namespace CameraControl
         {
             get
             {
-                return 276u;
+                return EDSDK.PropID_PictureStyle;
             }
         }
 
@@ -272,7 +272,7 @@ namespace CameraControl
         {
             get
             {
-                return 1030u;
+                return EDSDK.PropID_Tv;
             }
         }
 
@@ -280,35 +280,35 @@ namespace CameraControl
         {
             get
             {
-                return 262u;
+                return EDSDK.PropID_WhiteBalance;
             }
         }
         public uint EvfAfPropId
         {
             get
             {
-                return 1294u;
+                return EDSDK.PropID_Evf_AFMode;
             }
         }
 
         // Map keyed by uint
         public Dictionary<uint, string> EvfAfMap { get; } = new Dictionary<uint, string>()
         {
-            { (uint)0, "Quick mode" },
-            { (uint)1, "1-point AF" },
-            { (uint)2, "Face+Tracking" },
-            { (uint)3, "FlexiZone - Multi" },
-            { (uint)4, "Zone AF" },
-            { (uint)5, "Expand AF area" },
-            { (uint)6, "Expand AF area: Around" },
-            { (uint)7, "Large Zone AF: Horizontal" },
-            { (uint)8, "Large Zone AF: Vertical" },
-            { (uint)9, "Catch AF" },
-            { (uint)10, "Spot AF" },
-            { (uint)11, "Flexible Zone AF 1" },
-            { (uint)12, "Flexible Zone AF 2" },
-            { (uint)13, "Flexible Zone AF 3" },
-            { (uint)14, "Whole area AF" },
+            { 0u, "Quick mode" },
+            { 1u, "1-point AF" },
+            { 2u, "Face+Tracking" },
+            { 3u, "FlexiZone - Multi" },
+            { 4u, "Zone AF" },
+            { 5u, "Expand AF area" },
+            { 6u, "Expand AF area: Around" },
+            { 7u, "Large Zone AF: Horizontal" },
+            { 8u, "Large Zone AF: Vertical" },
+            { 9u, "Catch AF" },
+            { 10u, "Spot AF" },
+            { 11u, "Flexible Zone AF 1" },
+            { 12u, "Flexible Zone AF 2" },
+            { 13u, "Flexible Zone AF 3" },
+            { 14u, "Whole area AF" },
             { uint.MaxValue, "unknown" }
         };
         public Dictionary<uint, string> AeModeMap { get; } = new Dictionary<uint, string>()
@@ -378,11 +378,11 @@ namespace CameraControl
 
         public Dictionary<uint, string> AspectMap { get; } = new Dictionary<uint, string>()
         {
-            { (uint)0, "Full-frame" },
-            { (uint)1, "1:1(aspect ratio)" },
-            { (uint)2, "4:3(aspect ratio)" },
-            { (uint)7, "16:9(aspect ratio)" },
-            { (uint)13, "1.6x(crop)" }
+            { 0u, "Full-frame" },
+            { 1u, "1:1(aspect ratio)" },
+            { 2u, "4:3(aspect ratio)" },
+            { 7u, "16:9(aspect ratio)" },
+            { 13u, "1.6x(crop)" }
         };
 
         public Dictionary<uint, string> AvMap { get; } = new Dictionary<uint, string>()
