@@ -1047,7 +1047,7 @@ namespace CameraControl
         /// entries 0 and 2 are known and entry 1 is not, the result is {"0":"...","2":"..."}. When
         /// desc.NumElements is zero, the result is "{}".
         /// </summary>
-        public string GetMap(EDSDK.EdsPropertyDesc desc, ref Dictionary<uint, string> map)
+        public string GetMap(EDSDK.EdsPropertyDesc desc, Dictionary<uint, string> map)
         {
             var myValues = new Dictionary<int, string>();
             // NumElements bounds the loop rather than PropDesc.Length, so only the entries the
@@ -1075,7 +1075,7 @@ namespace CameraControl
         /// index is outside 0..NumElements-1 or when the value has no entry in map, so the caller
         /// never gets null from here.
         /// </summary>
-        public string GetMap(int index, EDSDK.EdsPropertyDesc desc, ref Dictionary<uint, string> map)
+        public string GetMap(int index, EDSDK.EdsPropertyDesc desc, Dictionary<uint, string> map)
         {
             if (index >= 0 && index < desc.NumElements)
             {
@@ -1116,10 +1116,7 @@ namespace CameraControl
                 // used to index the label table directly.
                 if (Program.Map.TryGetValue(properties, out key)) 
                 {
-                    // The map is copied to a local because a property cannot be passed by ref. The
-                    // same pattern repeats in every branch below.
-                    var map = AeModeMap;
-                    return GetMap(key, AeModeDesc, ref map);
+                    return GetMap(key, AeModeDesc, AeModeMap);
 
                 }
                 else
@@ -1130,8 +1127,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = AspectMap;
-                    return GetMap(key, AspectDesc, ref map);
+                    return GetMap(key, AspectDesc, AspectMap);
                 }
                 else
                     return GetLabel(AspectMap, Program.controller.GetModel().Aspect);
@@ -1142,8 +1138,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = AvMap;
-                    return GetMap(key, AvDesc, ref map);
+                    return GetMap(key, AvDesc, AvMap);
                 }
                 else
                     return GetLabel(AvMap, Program.controller.GetModel().Av);
@@ -1154,8 +1149,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = DriveModeMap;
-                    return GetMap(key, DriveModeDesc, ref map);
+                    return GetMap(key, DriveModeDesc, DriveModeMap);
                 }
                 else
                     return GetLabel(DriveModeMap, Program.controller.GetModel().DriveMode);
@@ -1166,8 +1160,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = ExposureCompMap;
-                    return GetMap(key, ExposureCompensationDesc, ref map);
+                    return GetMap(key, ExposureCompensationDesc, ExposureCompMap);
                 }
                 else
                     return GetLabel(ExposureCompMap, Program.controller.GetModel().ExposureCompensation);
@@ -1178,8 +1171,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = ImageQualityMap;
-                    return GetMap(key, ImageQualityDesc, ref map);
+                    return GetMap(key, ImageQualityDesc, ImageQualityMap);
                 }
                 else
                     return GetLabel(ImageQualityMap, Program.controller.GetModel().ImageQuality);
@@ -1190,8 +1182,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = IsoMap;
-                    return GetMap(key, IsoDesc, ref map);
+                    return GetMap(key, IsoDesc, IsoMap);
                 }
                 else
                     return GetLabel(IsoMap, Program.controller.GetModel().Iso);
@@ -1202,8 +1193,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = MeteringModeMap;
-                    return GetMap(key, MeteringModeDesc, ref map);
+                    return GetMap(key, MeteringModeDesc, MeteringModeMap);
                 }
                 else
                     return GetLabel(MeteringModeMap, Program.controller.GetModel().MeteringMode);
@@ -1214,8 +1204,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = MovieHfrMap;
-                    return GetMap(key, MovieHfrDesc, ref map);
+                    return GetMap(key, MovieHfrDesc, MovieHfrMap);
                 }
                 else
                     return GetLabel(MovieHfrMap, Program.controller.GetModel().MovieHFR);
@@ -1225,8 +1214,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = MovieQualityMap;
-                    return GetMap(key, MovieQualityDesc, ref map);
+                    return GetMap(key, MovieQualityDesc, MovieQualityMap);
                 }
                 else
                     return GetLabel(MovieQualityMap, Program.controller.GetModel().MovieQuality);
@@ -1237,8 +1225,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = PictureStyleMap;
-                    return GetMap(key, PictureStyleDesc, ref map);
+                    return GetMap(key, PictureStyleDesc, PictureStyleMap);
                 }
                 else
                     return GetLabel(PictureStyleMap, Program.controller.GetModel().PictureStyle);
@@ -1249,8 +1236,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = TvMap;
-                    return GetMap(key, TvDesc, ref map);
+                    return GetMap(key, TvDesc, TvMap);
 
                 }
                 else
@@ -1262,8 +1248,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = WhiteBalanceMap;
-                    return GetMap(key, WhiteBalanceDesc, ref map);
+                    return GetMap(key, WhiteBalanceDesc, WhiteBalanceMap);
                 }
                 else
                     return GetLabel(WhiteBalanceMap, Program.controller.GetModel().WhiteBalance);
@@ -1274,8 +1259,7 @@ namespace CameraControl
                 int key;
                 if (Program.Map.TryGetValue(properties, out key))
                 {
-                    var map = EvfAfMap;
-                    return GetMap(key, EvfAfDesc, ref map);
+                    return GetMap(key, EvfAfDesc, EvfAfMap);
                 }
                 else
                     return GetLabel(EvfAfMap, Program.controller.GetModel().EvfAFMode);
@@ -1319,8 +1303,6 @@ namespace CameraControl
                 // handler finishes overwrites it.
                 _command = (Commands)command;
                 CameraController controller = Program.controller;
-                // camera is read but not used by any branch below.
-                var camera = controller.GetModel().Camera;
                 switch (_command)
                 {
                     case Commands.TakePicture:
@@ -1331,13 +1313,11 @@ namespace CameraControl
                         break;
                     case Commands.EvfStart:
                         await SendCommand("EvfStart command received");
-                        var action = new ActionEvent(ActionEvent.Command.START_EVF, IntPtr.Zero);
-                        controller.ActionPerformed(action);
+                        controller.ActionPerformed(new ActionEvent(ActionEvent.Command.START_EVF, IntPtr.Zero));
                         break;
                     case Commands.EvfEnd:
                         await SendCommand("EndEvf command received");
-                        var action1 = new ActionEvent(ActionEvent.Command.END_EVF, IntPtr.Zero);
-                        controller.ActionPerformed(action1);
+                        controller.ActionPerformed(new ActionEvent(ActionEvent.Command.END_EVF, IntPtr.Zero));
                         break;
                     case Commands.LiveViewGet:
                         // This case only sends an acknowledgement. No live view image is fetched
@@ -1446,8 +1426,6 @@ namespace CameraControl
             {
                 Properties properties = (Properties)type;
                 uint key;
-                // camera is read but not used in this handler.
-                var camera= Program.controller.GetModel().Camera;
                 switch (properties)
                 {
                     case Properties.AeMode:
@@ -1542,8 +1520,6 @@ namespace CameraControl
             // reply. GetDesc and IsAvailable have no branch, so they always get an empty reply.
             _connection.On<int,int>( Property, async (typeProperty, property) =>
             {
-                // camera is read but not used in this handler.
-                var camera = Program.controller.GetModel().Camera;
                 string value  = string.Empty;
                 // The GetMax branch forwards to RemoteCapture getters and uses whatever string
                 // they return as the reply.
@@ -1610,73 +1586,59 @@ namespace CameraControl
                 {
                     if (property == (int)Properties.AeMode)
                     {
-                        var map = AeModeMap;
-                        value = GetMap(AeModeDesc, ref map);
+                        value = GetMap(AeModeDesc, AeModeMap);
                     }
                     else if (property == (int)Properties.Aspect)
                     {
-                        var map = AspectMap;
-                        value = GetMap(AspectDesc, ref map);
+                        value = GetMap(AspectDesc, AspectMap);
                     }
                     else if (property == (int)Properties.Av)
                     {
-                        var map = AvMap;
-                        value = GetMap(AvDesc, ref map);
+                        value = GetMap(AvDesc, AvMap);
                     }
                     else if (property == (int)Properties.DriveMode)
                     {
-                        var map = DriveModeMap;
-                        value = GetMap(DriveModeDesc, ref map);
+                        value = GetMap(DriveModeDesc, DriveModeMap);
                     }
                     else if (property == (int)Properties.ExposureCompensation)
                     {
-                        var map = ExposureCompMap;
-                        value = GetMap(ExposureCompensationDesc, ref map);
+                        value = GetMap(ExposureCompensationDesc, ExposureCompMap);
                     }
                     else if (property == (int)Properties.ImageQuality)
                     {
-                        var map = ImageQualityMap;
-                        value = GetMap(ImageQualityDesc, ref map);
+                        value = GetMap(ImageQualityDesc, ImageQualityMap);
                     }
                     else if (property == (int)Properties.Iso)
                     {
-                        var map = IsoMap;
-                        value = GetMap(IsoDesc, ref map);
+                        value = GetMap(IsoDesc, IsoMap);
                     }
                     else if (property == (int)Properties.MeteringMode)
                     {
-                        var map = MeteringModeMap;
-                        value = GetMap(MeteringModeDesc, ref map);
+                        value = GetMap(MeteringModeDesc, MeteringModeMap);
                     }
                     else if (property == (int)Properties.MovieHfr)
                     {
-                        var map = MovieHfrMap;
-                        value = GetMap(MovieHfrDesc, ref map);
+                        value = GetMap(MovieHfrDesc, MovieHfrMap);
                     }
                     else if (property == (int)Properties.MovieQuality)
                     {
-                        var map = MovieQualityMap;
-                        value = GetMap(MovieQualityDesc, ref map);
+                        value = GetMap(MovieQualityDesc, MovieQualityMap);
                     }
                     else if (property == (int)Properties.PictureStyle)
                     {
-                        var map = PictureStyleMap;
-                        value = GetMap(PictureStyleDesc, ref map);
+                        value = GetMap(PictureStyleDesc, PictureStyleMap);
                     }
                     else if (property == (int)Properties.Tv)
                     {
-                        var map = TvMap;
-                        value = GetMap(TvDesc, ref map);
+                        value = GetMap(TvDesc, TvMap);
                     }
                     else if (property == (int)Properties.WhiteBalance)
                     {
-                        var map = WhiteBalanceMap;
-                        value = GetMap(WhiteBalanceDesc, ref map);
+                        value = GetMap(WhiteBalanceDesc, WhiteBalanceMap);
                     }
                     else if (property == (int)Properties.EvfAfMode)
                     {
-                        var map = EvfAfMap;
-                        value = GetMap(EvfAfDesc, ref map);
+                        value = GetMap(EvfAfDesc, EvfAfMap);
                     }
                 }
                 else if (typeProperty == (int)TypeProperties.GetCurrent)
