@@ -179,7 +179,7 @@ namespace CameraControl {
                 err = EDSDK.EdsGetDeviceInfo(camera, out deviceinfo);
                 // A zero handle counts as not found even when the SDK reported success. On failure
                 // the returned info is a default struct.
-                if (err == EDSDK.EDS_ERR_OK && camera == (IntPtr)0) {
+                if (err == EDSDK.EDS_ERR_OK && camera == IntPtr.Zero) {
                     err = EDSDK.EDS_ERR_DEVICE_NOT_FOUND;
                 }
             }
@@ -190,7 +190,7 @@ namespace CameraControl {
 
             if (err == EDSDK.EDS_ERR_OK) {
                 err = EDSDK.EdsGetDeviceInfo(selectedCamera, out SelectedDeviceInfo);
-                if (err == EDSDK.EDS_ERR_OK && selectedCamera == (IntPtr)0) {
+                if (err == EDSDK.EDS_ERR_OK && selectedCamera == IntPtr.Zero) {
                     err = EDSDK.EDS_ERR_DEVICE_NOT_FOUND;
                 }
             }
@@ -276,10 +276,10 @@ namespace CameraControl {
 
                     // The key is everything before the last "=", so "a=b=c" has key "a=b", matches
                     // no case and is dropped.
-                    string temp = argsIn.Substring(0, argsIn.LastIndexOf("="));
+                    string key = argsIn.Substring(0, argsIn.LastIndexOf("="));
 
 
-                    switch (temp) {
+                    switch (key) {
 
                         case "enabledisabe":
 

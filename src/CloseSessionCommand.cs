@@ -12,8 +12,7 @@ namespace CameraControl {
         /// </summary>
         public override bool Execute() {
 
-            uint err = 0;
-            err = EDSDK.EdsCloseSession(_model.Camera);
+            uint err = EDSDK.EdsCloseSession(_model.Camera);
 
             if (err != EDSDK.EDS_ERR_OK) {
                 CameraEvent e = new CameraEvent(CameraEvent.Type.ERROR, (System.IntPtr)err);
